@@ -222,9 +222,14 @@ namespace App
             сохранить.Enabled = результат != null && результат.IsActive;
         }
 
+        /// <summary>
+        /// Mono's PictureBox draws no 24-bit image, such as a JPEG photo, so it shows a 32-bit copy
+        /// </summary>
         private void Показать(Image изображение)
         {
-            фото.Image = изображение;
+            var прежнее = фото.Image;
+            фото.Image = new Bitmap(изображение);
+            if (прежнее != null) прежнее.Dispose();
             фото.Invalidate();
         }
 
