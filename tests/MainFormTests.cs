@@ -132,6 +132,8 @@ namespace App.Tests
                 int width = picture.Width;
                 viewer.ZoomIn();
                 Assert.True(picture.Width > width);
+                viewer.ReleaseImage();
+                viewer.ZoomOut();
                 zoom.Close();
             }
         }

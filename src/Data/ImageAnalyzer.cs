@@ -236,6 +236,9 @@ namespace App.Data
             gr.DrawLine(p1, маркеры.ThresholdHigh, маркеры.Tolerance, маркеры.BottomRightX, маркеры.BottomRightY);
             gr.DrawLine(p1, маркеры.TopLeftX, маркеры.TopLeftY, маркеры.ThresholdHigh, маркеры.Tolerance);
             gr.DrawLine(p1, маркеры.BottomRightX, маркеры.BottomRightY, маркеры.Stride, маркеры.ThresholdLow);
+            p1.Dispose();
+            br.Dispose();
+            gr.Dispose();
             return markedImage;
         }
 
@@ -265,8 +268,12 @@ namespace App.Data
             Marshal.Copy(bmpdataN.Scan0, rgb0, 0, pix);
 
 
-            for (int q = 0; q < pix - pix % 3; q += 3)
+            int stride = bmpdaten.Stride - bmpdaten.Stride % 3;
+            for (int q = 0; q < pix - bmpdaten.Stride % 3; q += 3)
             {
+                // Jumps over the row padding bytes so q starts on the next row's first pixel.
+                if (q % bmpdaten.Stride >= stride)
+                    q += bmpdaten.Stride % 3;
                 {
                     if (rgbComp[q] + rgbComp[q + 1] + rgbComp[q + 2] != 0)
                     {
@@ -496,7 +503,7 @@ namespace App.Data
                 {
                     Name = cell[i].title,
                     Weight = (float)numSq[i] / pixelPerMmSq,
-                    Offset = numSq[i] / (float)num * 100d
+                    Offset = num == 0 ? 0 : numSq[i] / (float)num * 100d
                 });
             }
             return rez;

@@ -46,9 +46,13 @@ namespace App.Data
         {
             if (!File.Exists(filename)) return;
 
+            ReleaseImage();
+            // GDI+ needs the stream of an image for as long as the image lives, so the stream's
+            // image is copied before the stream closes.
             using (Stream stream = File.OpenRead(filename))
+            using (Image loaded = Image.FromStream(stream))
             {
-                image = Image.FromStream(stream);
+                image = new Bitmap(loaded);
             }
 
             // Simulate some zooming to initialise the picturebox size
@@ -61,6 +65,7 @@ namespace App.Data
         public void ReleaseImage()
         {
             if (image != null) image.Dispose();
+            image = null;
         }
 
         /// <summary>
@@ -212,6 +217,7 @@ namespace App.Data
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing) ReleaseImage();
             if (disposing && (components != null))
             {
                 components.Dispose();
