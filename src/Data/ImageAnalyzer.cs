@@ -181,28 +181,28 @@ namespace App.Data
             маркеры.TopLeftY = квадрат[ltind_x].Y - link_x;
             счетч = PixelIndex(маркеры.TopLeftX, маркеры.TopLeftY, ref image);
 
-            маркеры.BottomRightX = квадрат[rtind_x].X + link_x;
-            маркеры.BottomRightY = квадрат[rtind_x].Y - link_x;
+            маркеры.TopRightX = квадрат[rtind_x].X + link_x;
+            маркеры.TopRightY = квадрат[rtind_x].Y - link_x;
+            счетч = PixelIndex(маркеры.TopRightX, маркеры.TopRightY, ref image);
+
+            маркеры.BottomRightX = квадрат[rbind_x].X + link_x;
+            маркеры.BottomRightY = квадрат[rbind_x].Y + link_x;
             счетч = PixelIndex(маркеры.BottomRightX, маркеры.BottomRightY, ref image);
 
-            маркеры.ThresholdHigh = квадрат[rbind_x].X + link_x;
-            маркеры.Tolerance = квадрат[rbind_x].Y + link_x;
-            счетч = PixelIndex(маркеры.ThresholdHigh, маркеры.Tolerance, ref image);
-
-            маркеры.Stride = квадрат[lbind_x].X - link_x;
-            маркеры.ThresholdLow = квадрат[lbind_x].Y + link_x;
-            счетч = PixelIndex(маркеры.Stride, маркеры.ThresholdLow, ref image);
+            маркеры.BottomLeftX = квадрат[lbind_x].X - link_x;
+            маркеры.BottomLeftY = квадрат[lbind_x].Y + link_x;
+            счетч = PixelIndex(маркеры.BottomLeftX, маркеры.BottomLeftY, ref image);
 
             // Averages the two diagonals of the calibration square and divides by √2 to get its
             // side in pixels, then by кол_во_квадратов_в_мм as the side in millimetres. Example:
             // both diagonals 283 px and a value of 10 give (283 + 283) / (2 · 1.414 · 10) ≈ 20 px
             // per mm.
-            pixelPerMm = (Math.Sqrt(Math.Pow(маркеры.ThresholdHigh - маркеры.TopLeftX, 2) + Math.Pow(маркеры.Tolerance - маркеры.TopLeftY, 2)) + Math.Sqrt(Math.Pow(маркеры.ThresholdLow - маркеры.BottomRightY, 2) + Math.Pow(маркеры.Stride - маркеры.BottomRightX, 2))) / (2 * Math.Sqrt(2) * кол_во_квадратов_в_мм);
+            pixelPerMm = (Math.Sqrt(Math.Pow(маркеры.BottomRightX - маркеры.TopLeftX, 2) + Math.Pow(маркеры.BottomRightY - маркеры.TopLeftY, 2)) + Math.Sqrt(Math.Pow(маркеры.BottomLeftY - маркеры.TopRightY, 2) + Math.Pow(маркеры.BottomLeftX - маркеры.TopRightX, 2))) / (2 * Math.Sqrt(2) * кол_во_квадратов_в_мм);
             // Corners are listed in the order top-left, top-right, bottom-right, bottom-left for
             // the shoelace formula below. The −1 shifts move the left and top corners one pixel
             // outward.
-            int[] localX = new int[] { маркеры.TopLeftX - 1, маркеры.BottomRightX, маркеры.ThresholdHigh, маркеры.Stride - 1 };
-            int[] localY = new int[] { маркеры.TopLeftY - 1, маркеры.BottomRightY - 1, маркеры.Tolerance, маркеры.ThresholdLow };
+            int[] localX = new int[] { маркеры.TopLeftX - 1, маркеры.TopRightX, маркеры.BottomRightX, маркеры.BottomLeftX - 1 };
+            int[] localY = new int[] { маркеры.TopLeftY - 1, маркеры.TopRightY - 1, маркеры.BottomRightY, маркеры.BottomLeftY };
             // pixelPerMmSq serves as the shoelace accumulator until its final assignment.
             pixelPerMmSq = 0;
             for (int i = 0; i < 3; i++)
@@ -230,12 +230,12 @@ namespace App.Data
             Brush br = new SolidBrush(Color.Red);
             Pen p1 = new Pen(br, 2);
             // Draws the four sides of the square and both diagonals.
+            gr.DrawLine(p1, маркеры.TopLeftX, маркеры.TopLeftY, маркеры.TopRightX, маркеры.TopRightY);
+            gr.DrawLine(p1, маркеры.TopLeftX, маркеры.TopLeftY, маркеры.BottomLeftX, маркеры.BottomLeftY);
+            gr.DrawLine(p1, маркеры.BottomLeftX, маркеры.BottomLeftY, маркеры.BottomRightX, маркеры.BottomRightY);
+            gr.DrawLine(p1, маркеры.BottomRightX, маркеры.BottomRightY, маркеры.TopRightX, маркеры.TopRightY);
             gr.DrawLine(p1, маркеры.TopLeftX, маркеры.TopLeftY, маркеры.BottomRightX, маркеры.BottomRightY);
-            gr.DrawLine(p1, маркеры.TopLeftX, маркеры.TopLeftY, маркеры.Stride, маркеры.ThresholdLow);
-            gr.DrawLine(p1, маркеры.Stride, маркеры.ThresholdLow, маркеры.ThresholdHigh, маркеры.Tolerance);
-            gr.DrawLine(p1, маркеры.ThresholdHigh, маркеры.Tolerance, маркеры.BottomRightX, маркеры.BottomRightY);
-            gr.DrawLine(p1, маркеры.TopLeftX, маркеры.TopLeftY, маркеры.ThresholdHigh, маркеры.Tolerance);
-            gr.DrawLine(p1, маркеры.BottomRightX, маркеры.BottomRightY, маркеры.Stride, маркеры.ThresholdLow);
+            gr.DrawLine(p1, маркеры.TopRightX, маркеры.TopRightY, маркеры.BottomLeftX, маркеры.BottomLeftY);
             p1.Dispose();
             br.Dispose();
             gr.Dispose();

@@ -9,16 +9,16 @@ namespace App.Data
 
         public int TopLeftY;
 
+        public int TopRightX;
+
+        public int TopRightY;
+
         public int BottomRightX;
 
         public int BottomRightY;
 
-        public int ThresholdHigh;
+        public int BottomLeftX;
 
-        public int Tolerance;
-
-        public int Stride;
-
-        public int ThresholdLow;
+        public int BottomLeftY;
     }
 }
