@@ -171,7 +171,6 @@ namespace App.Data
                 }
             }
 
-            int счетч = 0;
             if (ltind_x == -1) ltind_x = 0;
             if (lbind_x == -1) lbind_x = 0;
             if (rbind_x == -1) rbind_x = 0;
@@ -179,19 +178,15 @@ namespace App.Data
             // Each corner is pushed outward by link_x along both axes, away from the centre.
             маркеры.TopLeftX = квадрат[ltind_x].X - link_x;
             маркеры.TopLeftY = квадрат[ltind_x].Y - link_x;
-            счетч = PixelIndex(маркеры.TopLeftX, маркеры.TopLeftY, ref image);
 
             маркеры.TopRightX = квадрат[rtind_x].X + link_x;
             маркеры.TopRightY = квадрат[rtind_x].Y - link_x;
-            счетч = PixelIndex(маркеры.TopRightX, маркеры.TopRightY, ref image);
 
             маркеры.BottomRightX = квадрат[rbind_x].X + link_x;
             маркеры.BottomRightY = квадрат[rbind_x].Y + link_x;
-            счетч = PixelIndex(маркеры.BottomRightX, маркеры.BottomRightY, ref image);
 
             маркеры.BottomLeftX = квадрат[lbind_x].X - link_x;
             маркеры.BottomLeftY = квадрат[lbind_x].Y + link_x;
-            счетч = PixelIndex(маркеры.BottomLeftX, маркеры.BottomLeftY, ref image);
 
             // Averages the two diagonals of the calibration square and divides by √2 to get its
             // side in pixels, then by кол_во_квадратов_в_мм as the side in millimetres. Example:
