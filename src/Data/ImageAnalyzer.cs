@@ -62,7 +62,7 @@ namespace App.Data
             Bitmap маркер = (Bitmap)markedImage;
 
 
-            double r_g = 0, r_b = 0, r_r = 0;
+            double avg_r = 0, avg_g = 0, avg_b = 0;
             // Samples the 3×3 block around the clicked point, so the click must be at least one
             // pixel inside every edge or GetPixel throws.
             for (int x = клет_x - 1; x <= клет_x + 1; x++)
@@ -70,22 +70,20 @@ namespace App.Data
                 for (int y = клет_y - 1; y <= клет_y + 1; y++)
                 {
                     Color cl = еще.GetPixel(x, y);
-                    // r_g accumulates the red channel, r_b green and r_r blue. coefR below is
-                    // derived from r_g, so each coefficient still matches its own channel.
-                    r_g += cl.R; r_b += cl.G; r_r += cl.B;
+                    avg_r += cl.R; avg_g += cl.G; avg_b += cl.B;
                 }
             }
-            r_g /= 9;
-            r_b /= 9;
-            r_r /= 9;
+            avg_r /= 9;
+            avg_g /= 9;
+            avg_b /= 9;
 
             // Gray-world balance: every channel is scaled so the patch average becomes neutral.
             // Example: a patch average of R 120, G 100, B 80 gives triAvg 100, coefR ≈ 0.83 and
             // coefB 1.25.
-            double triAvg = (r_g + r_b + r_r) / 3.0;
-            double coefR = triAvg / r_g;
-            double coefG = triAvg / r_b;
-            double coefB = triAvg / r_r;
+            double triAvg = (avg_r + avg_g + avg_b) / 3.0;
+            double coefR = triAvg / avg_r;
+            double coefG = triAvg / avg_g;
+            double coefB = triAvg / avg_b;
 
             BitmapData image = маркер.LockBits(new Rectangle(0, 0, маркер.Width, маркер.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             int пикs = Math.Abs(image.Stride) * image.Height;
