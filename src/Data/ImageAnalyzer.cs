@@ -53,10 +53,10 @@ namespace App.Data
         /// <summary>
         /// Заполнение маркеров
         /// </summary>
-        public Image DetectCalibrationSquare(int клет_x, int клет_y, int кол_во_квадратов_в_мм)
+        public Image DetectCalibrationSquare(int клет_x, int клет_y, int сторона_в_мм)
         {
             if (markedImage != null) markedImage.Dispose();
-            Bitmap еще = (Bitmap)SourceImage;
+            Bitmap исходное = (Bitmap)SourceImage;
 
             markedImage = (Image)SourceImage.Clone();
             Bitmap маркер = (Bitmap)markedImage;
@@ -69,7 +69,7 @@ namespace App.Data
             {
                 for (int y = клет_y - 1; y <= клет_y + 1; y++)
                 {
-                    Color cl = еще.GetPixel(x, y);
+                    Color cl = исходное.GetPixel(x, y);
                     avg_r += cl.R; avg_g += cl.G; avg_b += cl.B;
                 }
             }
@@ -86,9 +86,9 @@ namespace App.Data
             double coefB = triAvg / avg_b;
 
             BitmapData image = маркер.LockBits(new Rectangle(0, 0, маркер.Width, маркер.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int пикs = Math.Abs(image.Stride) * image.Height;
-            byte[] rgb_поврежд = new byte[пикs];
-            Marshal.Copy(image.Scan0, rgb_поврежд, 0, пикs);
+            int пикс = Math.Abs(image.Stride) * image.Height;
+            byte[] rgb_поврежд = new byte[пикс];
+            Marshal.Copy(image.Scan0, rgb_поврежд, 0, пикс);
             int смещение = 0;
             int данные = 0;
             // The stride is rounded down to a multiple of 3 so that x always steps over whole
@@ -111,9 +111,9 @@ namespace App.Data
             ScanParameters маркеры = new ScanParameters();
             List<Point> квадрат = new List<Point>();
 
-            RegionScanner list = new RegionScanner(ref image, ref rgb_поврежд);
-            list.FindRegion(ref квадрат, new Point(клет_x, клет_y));
-            int link_x = list.GetRegionCenter(new Point(клет_x, клет_y)) / 2;
+            RegionScanner сканер = new RegionScanner(ref image, ref rgb_поврежд);
+            сканер.FindRegion(ref квадрат, new Point(клет_x, клет_y));
+            int полтолщины = сканер.GetLineThickness(new Point(клет_x, клет_y)) / 2;
 
             // The clicked point is appended so the list is never empty, which keeps index 0 a
             // valid fallback for a corner.
@@ -173,24 +173,24 @@ namespace App.Data
             if (lbind_x == -1) lbind_x = 0;
             if (rbind_x == -1) rbind_x = 0;
             if (rtind_x == -1) rtind_x = 0;
-            // Each corner is pushed outward by link_x along both axes, away from the centre.
-            маркеры.TopLeftX = квадрат[ltind_x].X - link_x;
-            маркеры.TopLeftY = квадрат[ltind_x].Y - link_x;
+            // Each corner is pushed outward by полтолщины along both axes, away from the centre.
+            маркеры.TopLeftX = квадрат[ltind_x].X - полтолщины;
+            маркеры.TopLeftY = квадрат[ltind_x].Y - полтолщины;
 
-            маркеры.TopRightX = квадрат[rtind_x].X + link_x;
-            маркеры.TopRightY = квадрат[rtind_x].Y - link_x;
+            маркеры.TopRightX = квадрат[rtind_x].X + полтолщины;
+            маркеры.TopRightY = квадрат[rtind_x].Y - полтолщины;
 
-            маркеры.BottomRightX = квадрат[rbind_x].X + link_x;
-            маркеры.BottomRightY = квадрат[rbind_x].Y + link_x;
+            маркеры.BottomRightX = квадрат[rbind_x].X + полтолщины;
+            маркеры.BottomRightY = квадрат[rbind_x].Y + полтолщины;
 
-            маркеры.BottomLeftX = квадрат[lbind_x].X - link_x;
-            маркеры.BottomLeftY = квадрат[lbind_x].Y + link_x;
+            маркеры.BottomLeftX = квадрат[lbind_x].X - полтолщины;
+            маркеры.BottomLeftY = квадрат[lbind_x].Y + полтолщины;
 
             // Averages the two diagonals of the calibration square and divides by √2 to get its
-            // side in pixels, then by кол_во_квадратов_в_мм as the side in millimetres. Example:
+            // side in pixels, then by сторона_в_мм as the side in millimetres. Example:
             // both diagonals 283 px and a value of 10 give (283 + 283) / (2 · 1.414 · 10) ≈ 20 px
             // per mm.
-            pixelPerMm = (Math.Sqrt(Math.Pow(маркеры.BottomRightX - маркеры.TopLeftX, 2) + Math.Pow(маркеры.BottomRightY - маркеры.TopLeftY, 2)) + Math.Sqrt(Math.Pow(маркеры.BottomLeftY - маркеры.TopRightY, 2) + Math.Pow(маркеры.BottomLeftX - маркеры.TopRightX, 2))) / (2 * Math.Sqrt(2) * кол_во_квадратов_в_мм);
+            pixelPerMm = (Math.Sqrt(Math.Pow(маркеры.BottomRightX - маркеры.TopLeftX, 2) + Math.Pow(маркеры.BottomRightY - маркеры.TopLeftY, 2)) + Math.Sqrt(Math.Pow(маркеры.BottomLeftY - маркеры.TopRightY, 2) + Math.Pow(маркеры.BottomLeftX - маркеры.TopRightX, 2))) / (2 * Math.Sqrt(2) * сторона_в_мм);
             // Corners are listed in the order top-left, top-right, bottom-right, bottom-left for
             // the shoelace formula below. The −1 shifts move the left and top corners one pixel
             // outward.
@@ -211,12 +211,12 @@ namespace App.Data
             // Half the absolute shoelace sum is the square's area in pixels, and dividing by the
             // squared side gives pixels per mm². Example: a 200 × 200 px square with a value of 10
             // gives 40000 / 100 = 400 px per mm².
-            pixelPerMmSq = Math.Abs(0.5 * Math.Abs(sqr) / Math.Pow(кол_во_квадратов_в_мм, 2));
+            pixelPerMmSq = Math.Abs(0.5 * Math.Abs(sqr) / Math.Pow(сторона_в_мм, 2));
 
             // The balanced bytes must be written back and the bits unlocked before Graphics draws
             // on the bitmap. Otherwise the copy would overwrite the red outline, and drawing would
             // touch a locked bitmap.
-            Marshal.Copy(rgb_поврежд, 0, image.Scan0, пикs);
+            Marshal.Copy(rgb_поврежд, 0, image.Scan0, пикс);
             маркер.UnlockBits(image);
 
             Graphics gr = Graphics.FromImage(маркер);

@@ -52,7 +52,7 @@ namespace App.Data
         /// <summary>
         /// Толщина линии, ограничивающей область
         /// </summary>
-        public int GetRegionCenter(Point seed)
+        public int GetLineThickness(Point seed)
         {
             // Walks right along the seed's row to where the region ends, then counts the pixels of
             // the bounding line up to the next pixel that is close to the seed again.
