@@ -142,8 +142,8 @@ namespace App
             Показать(анализатор.OutputImage);
             if (результат.IsActive)
             {
-                итоги.Text = string.Format("Площадь: {0:0.00} мм²\r\nПериметр: {1:0.00} мм\r\n", результат.Start, результат.End)
-                    + string.Concat(результат.Elements.Select(э => string.Format("\r\n{0}: {1:0.00} мм² ({2:0.0} %)", э.Name, э.Weight, э.Offset)));
+                итоги.Text = string.Format("Площадь: {0:0.00} мм²\r\nПериметр: {1:0.00} мм\r\n", результат.Area, результат.Perimeter)
+                    + string.Concat(результат.Elements.Select(э => string.Format("\r\n{0}: {1:0.00} мм² ({2:0.0} %)", э.Name, э.Area, э.Percent)));
                 статус.Text = "Анализ готов";
             }
             else
@@ -161,9 +161,9 @@ namespace App
         {
             var сводка = new AreaSummary
             {
-                total_area = результат.Start,
-                total_perimeter = результат.End,
-                classes = результат.Elements.Select(э => new List<object> { э.Name, э.Weight, э.Offset }).ToList()
+                total_area = результат.Area,
+                total_perimeter = результат.Perimeter,
+                classes = результат.Elements.Select(э => new List<object> { э.Name, э.Area, э.Percent }).ToList()
             };
             File.WriteAllText(путь, JsonConvert.SerializeObject(сводка, Formatting.Indented));
             статус.Text = "Итоги сохранены: " + путь;

@@ -57,11 +57,11 @@ namespace App.Tests
             Group r = a.AnalyzeColors(rules, progress.Add);
 
             Assert.True(r.IsActive);
-            Assert.Equal(2400 / a.pixelPerMmSq, r.Start, 6);
-            Assert.Equal(196 / a.pixelPerMm, r.End, 6);
-            Assert.Equal(1600 / a.pixelPerMmSq, r.Elements[0].Weight, 6);
-            Assert.Equal(200d / 3, r.Elements[0].Offset, 3);
-            Assert.Equal(100d / 3, r.Elements[1].Offset, 3);
+            Assert.Equal(2400 / a.pixelPerMmSq, r.Area, 6);
+            Assert.Equal(196 / a.pixelPerMm, r.Perimeter, 6);
+            Assert.Equal(1600 / a.pixelPerMmSq, r.Elements[0].Area, 6);
+            Assert.Equal(200d / 3, r.Elements[0].Percent, 3);
+            Assert.Equal(100d / 3, r.Elements[1].Percent, 3);
             Assert.NotEmpty(progress);
             Assert.Equal(Color.Blue.ToArgb(), ((Bitmap)a.OutputImage).GetPixel(230, 130).ToArgb());
             Assert.Equal(Color.Lime.ToArgb(), ((Bitmap)a.OutputImage).GetPixel(270, 130).ToArgb());

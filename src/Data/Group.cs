@@ -3,16 +3,16 @@ using System.Collections.Generic;
 namespace App.Data
 {
     /// <summary>
-    /// Результат анализа выделенной области: площадь в мм² (Start), длина границы в мм (End)
+    /// Результат анализа выделенной области: площадь в мм² (Area), длина границы в мм (Perimeter)
     /// и доли классов тканей. IsActive ложно, если правила цветов не прочитаны.
     /// </summary>
     public class Group
     {
         public bool IsActive;
 
-        public double Start;
+        public double Area;
 
-        public double End;
+        public double Perimeter;
 
         /// <summary>
         /// Exists from construction, since AnalyzeColors adds to it.
@@ -21,14 +21,14 @@ namespace App.Data
     }
 
     /// <summary>
-    /// Класс ткани в результате: площадь в мм² (Weight) и процент площади (Offset).
+    /// Класс ткани в результате: площадь в мм² (Area) и процент площади (Percent).
     /// </summary>
     public class Element
     {
         public string Name;
 
-        public double Weight;
+        public double Area;
 
-        public double Offset;
+        public double Percent;
     }
 }

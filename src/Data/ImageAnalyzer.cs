@@ -488,15 +488,15 @@ namespace App.Data
             rez.IsActive = true;
             // Area in mm² is the masked pixel count divided by pixels per mm². Example: 8000 px /
             // 400 = 20 mm². The boundary length uses the linear scale instead.
-            rez.Start = (double)num / pixelPerMmSq;
-            rez.End = numLin / pixelPerMm;
+            rez.Area = (double)num / pixelPerMmSq;
+            rez.Perimeter = numLin / pixelPerMm;
             for (i = 0; i < cell.Count; i++)
             {
                 rez.Elements.Add(new Element
                 {
                     Name = cell[i].title,
-                    Weight = (float)numSq[i] / pixelPerMmSq,
-                    Offset = num == 0 ? 0 : numSq[i] / (float)num * 100d
+                    Area = (float)numSq[i] / pixelPerMmSq,
+                    Percent = num == 0 ? 0 : numSq[i] / (float)num * 100d
                 });
             }
             return rez;
