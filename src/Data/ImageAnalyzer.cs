@@ -441,32 +441,32 @@ namespace App.Data
                         rgb0[index + 2] = (byte)fillColor[NumClass * 3 + 2];
 
                         // Поиск края
-                        var xol = Ipoint(index, ref bmpdatan);
-                        if (xol.X > 0 && xol.X < OutputImage.Width - 1 && xol.Y > 0 && xol.Y < OutputImage.Height - 1)
+                        var точка = PixelPoint(index, ref bmpdatan);
+                        if (точка.X > 0 && точка.X < OutputImage.Width - 1 && точка.Y > 0 && точка.Y < OutputImage.Height - 1)
                         {
-                            var f1 = false;
+                            var наКраю = false;
 
-                            int k1 = PixelIndex(xol.X, xol.Y - 1, ref bmpdatan);
+                            int k1 = PixelIndex(точка.X, точка.Y - 1, ref bmpdatan);
                             if (rgb1[k1] + rgb1[k1 + 1] + rgb1[k1 + 2] == 0)
                             {
-                                f1 = true;
+                                наКраю = true;
                             }
-                            k1 = PixelIndex(xol.X - 1, xol.Y, ref bmpdatan);
+                            k1 = PixelIndex(точка.X - 1, точка.Y, ref bmpdatan);
                             if (rgb1[k1] + rgb1[k1 + 1] + rgb1[k1 + 2] == 0)
                             {
-                                f1 = true;
+                                наКраю = true;
                             }
-                            k1 = PixelIndex(xol.X, xol.Y + 1, ref bmpdatan);
+                            k1 = PixelIndex(точка.X, точка.Y + 1, ref bmpdatan);
                             if (rgb1[k1] + rgb1[k1 + 1] + rgb1[k1 + 2] == 0)
                             {
-                                f1 = true;
+                                наКраю = true;
                             }
-                            k1 = PixelIndex(xol.X + 1, xol.Y, ref bmpdatan);
+                            k1 = PixelIndex(точка.X + 1, точка.Y, ref bmpdatan);
                             if (rgb1[k1] + rgb1[k1 + 1] + rgb1[k1 + 2] == 0)
                             {
-                                f1 = true;
+                                наКраю = true;
                             }
-                            if (f1) numLin++;
+                            if (наКраю) numLin++;
                         }
                     }
                 }
@@ -514,7 +514,7 @@ namespace App.Data
         /// Inverse of PixelIndex. It is exact only for indices that fall on the first byte of a
         /// pixel.
         /// </summary>
-        Point Ipoint(int n, ref BitmapData im)
+        Point PixelPoint(int n, ref BitmapData im)
         {
             return new Point
             {
