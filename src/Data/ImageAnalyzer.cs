@@ -46,7 +46,7 @@ namespace App.Data
             OutputGraphics = Graphics.FromImage(OutputImage);
             // A new image invalidates earlier results.
             HasResults = false;
-            this.ImageWidth = SourceImage.Width;
+            ImageWidth = SourceImage.Width;
             ImageHeight = SourceImage.Height;
         }
 
@@ -382,7 +382,7 @@ namespace App.Data
                 fillColor[ind + 2] = Convert.ToInt32(rgb[0]);
                 ind += 3;
             }
-            Bitmap proc = (Bitmap)canvasBitmap;
+            Bitmap proc = canvasBitmap;
             Bitmap edit = (Bitmap)markedImage;
             Bitmap orig = (Bitmap)OutputImage;
 
@@ -488,7 +488,7 @@ namespace App.Data
             rez.IsActive = true;
             // Area in mm² is the masked pixel count divided by pixels per mm². Example: 8000 px /
             // 400 = 20 mm². The boundary length uses the linear scale instead.
-            rez.Area = (double)num / pixelPerMmSq;
+            rez.Area = num / pixelPerMmSq;
             rez.Perimeter = numLin / pixelPerMm;
             for (i = 0; i < cell.Count; i++)
             {
