@@ -526,7 +526,7 @@ namespace App.Data
         /// <summary>
         /// Выделение линий(разница есть)
         /// </summary>
-        private bool IsDifferentFarbe(ref byte[] img1, int img1Index, int img2Index)
+        private bool IsDifferentColor(ref byte[] img1, int img1Index, int img2Index)
         {
             // Compares the channel sums of two pixels in the same buffer. A difference above 90,
             // out of a range of 0 to 765, counts as different.
@@ -539,14 +539,14 @@ namespace App.Data
         /// <summary>
         /// Выделение линий(картинку надо возвращать)
         /// </summary>
-        /// <param name="treshold">Порог уменьшения пловарности</param>
-        private Image ChapterRidge(Image img1, int treshold)
+        /// <param name="threshold">Порог уменьшения пловарности</param>
+        private Image ExtractLines(Image img1, int threshold)
         {
             Image img = (Image)img1.Clone();
             Bitmap bitmap = (Bitmap)img;
-            var bitmapData = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            var rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
-            var bitmapData1 = bitmap.LockBits(bitmapData, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+            var bitmapData1 = bitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             var length = Math.Abs(bitmapData1.Stride) * bitmapData1.Height;
             var rgbValues1 = new byte[length];
 
@@ -563,7 +563,7 @@ namespace App.Data
 
                     var pixel = rgbValues1[index] + rgbValues1[index + 1] + rgbValues1[index + 2];
 
-                    if (pixel > treshold)
+                    if (pixel > threshold)
                     {
                         rgbValues1[index] = 255;
                         rgbValues1[index + 1] = 255;

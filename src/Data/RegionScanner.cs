@@ -68,7 +68,7 @@ namespace App.Data
         }
 
         /// <summary>
-        /// Uses the channel-sum rule of ImageAnalyzer.IsDifferentFarbe: a difference of at most
+        /// Uses the channel-sum rule of ImageAnalyzer.IsDifferentColor: a difference of at most
         /// 90, out of 0 to 765, counts as close.
         /// </summary>
         private bool IsClose(Point a, Point b)
