@@ -36,17 +36,17 @@ namespace App.Data
         /// <summary>
         /// Создаёт экземпляр с заданными границами.
         /// </summary>
-        /// <param name="start">Минимальное значение слева.</param>
-        /// <param name="end">Минимальное значение справа.</param>
-        /// <param name="st">Максимальное значение слева.</param>
-        /// <param name="et">Максимальное значение справа.</param>
-        public Bounds(int start, int end, int st, int et)
+        /// <param name="minLeft">Минимальное значение слева.</param>
+        /// <param name="minRight">Минимальное значение справа.</param>
+        /// <param name="maxLeft">Максимальное значение слева.</param>
+        /// <param name="maxRight">Максимальное значение справа.</param>
+        public Bounds(int minLeft, int minRight, int maxLeft, int maxRight)
         {
             // Values are stored as given, with no check that minimums do not exceed maximums.
-            MinLeft = start;
-            MinRight = end;
-            MaxLeft = st;
-            MaxRight = et;
+            MinLeft = minLeft;
+            MinRight = minRight;
+            MaxLeft = maxLeft;
+            MaxRight = maxRight;
         }
         /// <summary>
         /// Расширяет левые границы новым значением.
