@@ -191,7 +191,6 @@ namespace App
             };
             // Mono hands the wheel to the window, not to the picture under the cursor.
             окно.MouseWheel += (s, e) => { if (e.Delta > 0) просмотр.ZoomIn(); else просмотр.ZoomOut(); };
-            окно.FormClosed += (s, e) => просмотр.ReleaseImage();
             окно.Show(this);
             просмотр.LoadImage(путьФото);
             return окно;
